@@ -86,7 +86,7 @@ namespace RpgMakerSaveEdit.Mv
         /// <summary>
         /// Determines the directory that holds the www directory, navigating the directory structure as necessary.
         /// </summary>
-        private static IDirectory GetGameDirectory(IDirectory current)
+        internal static IDirectory GetGameDirectory(IDirectory current)
         {
             // Climbs through every directory named save, in any letter case.
             if ("save".Equals(current.Name, StringComparison.OrdinalIgnoreCase))
