@@ -42,7 +42,7 @@ namespace RpgMakerSaveEdit.Vx
             var numBytes = first > 0 ? first : -first;
             // For a negative count, ones fill the bits above the bytes read, which sign-extends
             // the result.
-            var num = first > 0 ? 0 : (-1 << (numBytes * 8));
+            var num = first > 0 ? 0 : (int)(-1L << (numBytes * 8));
             for (var i = 0; i < numBytes; ++i)
             {
                 num |= ReadByte() << (i * 8);
