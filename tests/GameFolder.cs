@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using RpgMakerSaveEdit.Editing;
 using RpgMakerSaveEdit.FileSystem;
 
 namespace RpgMakerSaveEdit.Tests
@@ -32,6 +35,12 @@ namespace RpgMakerSaveEdit.Tests
 			File.WriteAllBytes(fullPath, contents);
 			return fullPath;
 		}
+
+		/// <summary>
+		/// Gives each value as "group: name = value", or "name = value" when it has no group.
+		/// </summary>
+		public static IEnumerable<string> Show<T>(IEnumerable<IGameValue<T>> values)
+			=> values.Select(v => (v.Group == null ? "" : v.Group.Name + ": ") + v.Name + " = " + v.Value);
 
 		public void Dispose() => Directory.Delete(this.Root, true);
 	}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using RpgMakerSaveEdit.Editing;
 using RpgMakerSaveEdit.Mv;
 using Xunit;
 
@@ -21,9 +20,6 @@ namespace RpgMakerSaveEdit.Tests
 		public void Dispose() => this.game.Dispose();
 
 		private static string Json => File.ReadAllText(GameFolder.Fixture("json/file1.json"));
-
-		private static IEnumerable<string> Show<T>(IEnumerable<IGameValue<T>> values)
-			=> values.Select(v => (v.Group == null ? "" : v.Group.Name + ": ") + v.Name + " = " + v.Value);
 
 		/// <summary>
 		/// Lays out a deployed MV game: www/save/file1.rpgsave and the named files in www/data.
@@ -54,7 +50,7 @@ namespace RpgMakerSaveEdit.Tests
 					"ハロルド: Bonus ATK = 15", "ハロルド: Bonus DEF = 0", "ハロルド: Bonus MAT = 0", "ハロルド: Bonus MDF = 0",
 					"ハロルド: Bonus AGI = 0", "ハロルド: Bonus LUK = 0",
 				},
-				Show(party));
+				GameFolder.Show(party));
 			party[0].Value = 5000;
 			party[4].Value = 20;
 			saved.Save();
@@ -78,7 +74,7 @@ namespace RpgMakerSaveEdit.Tests
 			Assert.Equal(new[] { @"Unable to find data\Armors.json." }, errors);
 			Assert.Equal(
 				new[] { "Items: 1: Potion = 3", "Items: 2: Magic Water = 1", "Items: 3: Ether = 0", "Weapons: 1: Sword = 1" },
-				Show(items));
+				GameFolder.Show(items));
 			items[0].Value = 0;
 			items[1].Value = 5;
 			items[2].Value = 2;
@@ -100,8 +96,8 @@ namespace RpgMakerSaveEdit.Tests
 			var variables = saved.GetVariables();
 
 			// The switches are wrapped in "@a" and fewer than the names; the variables are plain.
-			Assert.Equal(new[] { "1: Door open = True", "3: Bridge down = False" }, Show(variables.Switches));
-			Assert.Equal(new[] { "1: Steps = 150", "2: Coins = 7" }, Show(variables.Variables));
+			Assert.Equal(new[] { "1: Door open = True", "3: Bridge down = False" }, GameFolder.Show(variables.Switches));
+			Assert.Equal(new[] { "1: Steps = 150", "2: Coins = 7" }, GameFolder.Show(variables.Variables));
 			variables.Switches[1].Value = true;
 			variables.Variables[1].Value = 1000;
 			saved.Save();
@@ -135,9 +131,9 @@ namespace RpgMakerSaveEdit.Tests
 			var saved = GameFolder.Open(path);
 			var errors = new List<string>();
 
-			Assert.Equal("Items: 1: Potion = 3", Show(saved.GetItems(errors)).First());
+			Assert.Equal("Items: 1: Potion = 3", GameFolder.Show(saved.GetItems(errors)).First());
 			var variables = saved.GetVariables().Variables;
-			Assert.Equal(new[] { "1: Steps = 150", "2: Coins = 7" }, Show(variables));
+			Assert.Equal(new[] { "1: Steps = 150", "2: Coins = 7" }, GameFolder.Show(variables));
 			variables[1].Value = 1000;
 			saved.Save();
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using RpgMakerSaveEdit.Editing;
 using RpgMakerSaveEdit.Vx;
 using Xunit;
 
@@ -16,9 +15,6 @@ namespace RpgMakerSaveEdit.Tests
 		private readonly GameFolder game = new GameFolder();
 
 		public void Dispose() => this.game.Dispose();
-
-		private static IEnumerable<string> Show<T>(IEnumerable<IGameValue<T>> values)
-			=> values.Select(v => (v.Group == null ? "" : v.Group.Name + ": ") + v.Name + " = " + v.Value);
 
 		[Fact]
 		public void PartyIsListedAndAnEditedValueIsPatchedIntoTheFile()
@@ -35,7 +31,7 @@ namespace RpgMakerSaveEdit.Tests
 					"Eric: Bonus ATK = 150", "Eric: Bonus DEF = 0", "Eric: Bonus MAT = 0", "Eric: Bonus MDF = 0",
 					"Eric: Bonus AGI = 0", "Eric: Bonus LUK = 0",
 				},
-				Show(party));
+				GameFolder.Show(party));
 
 			party[0].Value = 2000;
 			saved.Save();
@@ -63,7 +59,7 @@ namespace RpgMakerSaveEdit.Tests
 					"Party: Gold = 1500", "Aluxes: XP = 5000", "Aluxes: Bonus HP = -16777217", "Aluxes: Bonus MP = 0",
 					"Aluxes: Bonus AGI = 0", "Aluxes: Bonus DEX = 0", "Aluxes: Bonus STR = 200", "Aluxes: Bonus INT = 0",
 				},
-				Show(saved.GetParty()));
+				GameFolder.Show(saved.GetParty()));
 			Assert.False(saved.CanEditVariables);
 
 			saved.Save();
@@ -83,7 +79,7 @@ namespace RpgMakerSaveEdit.Tests
 			var items = saved.GetItems(errors);
 
 			Assert.Equal(new[] { @"Unable to find Data\Armors.rvdata2." }, errors);
-			Assert.Equal(new[] { "Items: 1: Potion = 3", "Items: 2: Hi-Potion = 1", "Weapons: 1: Hand Axe = 1" }, Show(items));
+			Assert.Equal(new[] { "Items: 1: Potion = 3", "Items: 2: Hi-Potion = 1", "Weapons: 1: Hand Axe = 1" }, GameFolder.Show(items));
 			items[0].Value = 0;
 			items[1].Value = 12;
 			saved.Save();
@@ -92,7 +88,7 @@ namespace RpgMakerSaveEdit.Tests
 			this.game.Add("ace/Data/Armors.rvdata2", "Data/Armors.rvdata2");
 			Assert.Equal(
 				new[] { "Items: 1: Potion = 0", "Items: 2: Hi-Potion = 12", "Weapons: 1: Hand Axe = 1", "Armors: 1: Casual Clothes = 1" },
-				Show(GameFolder.Open(path).GetItems(errors)));
+				GameFolder.Show(GameFolder.Open(path).GetItems(errors)));
 		}
 
 		[Theory]
@@ -109,7 +105,7 @@ namespace RpgMakerSaveEdit.Tests
 			var items = saved.GetItems(errors);
 
 			Assert.Empty(errors);
-			Assert.Equal(expected.Split('|'), Show(items));
+			Assert.Equal(expected.Split('|'), GameFolder.Show(items));
 		}
 
 		[Fact]
@@ -123,15 +119,15 @@ namespace RpgMakerSaveEdit.Tests
 			var variables = saved.GetVariables();
 
 			// The save holds fewer switches than System names; the array grows to hold them.
-			Assert.Equal(new[] { "1: Door open = True", "3: Bridge down = False" }, Show(variables.Switches));
-			Assert.Equal(new[] { "1: Steps = 150", "2: Coins = 7" }, Show(variables.Variables));
+			Assert.Equal(new[] { "1: Door open = True", "3: Bridge down = False" }, GameFolder.Show(variables.Switches));
+			Assert.Equal(new[] { "1: Steps = 150", "2: Coins = 7" }, GameFolder.Show(variables.Variables));
 			variables.Switches[1].Value = true;
 			variables.Variables[1].Value = 1000;
 			saved.Save();
 
 			var reread = GameFolder.Open(path).GetVariables();
-			Assert.Equal(new[] { "1: Door open = True", "3: Bridge down = True" }, Show(reread.Switches));
-			Assert.Equal(new[] { "1: Steps = 150", "2: Coins = 1000" }, Show(reread.Variables));
+			Assert.Equal(new[] { "1: Door open = True", "3: Bridge down = True" }, GameFolder.Show(reread.Switches));
+			Assert.Equal(new[] { "1: Steps = 150", "2: Coins = 1000" }, GameFolder.Show(reread.Variables));
 		}
 
 		[Fact]

@@ -39,15 +39,6 @@ namespace RpgMakerSaveEdit.Mv
 			var numBits = 2;
 			var enlargeIn = 2;
 
-			void CountCode()
-			{
-				if (--enlargeIn == 0)
-				{
-					enlargeIn = 1 << numBits;
-					numBits++;
-				}
-			}
-
 			void WritePhrase(string phrase)
 			{
 				if (charsToAnnounce.Remove(phrase))
@@ -55,13 +46,13 @@ namespace RpgMakerSaveEdit.Mv
 					var isWide = phrase[0] >= 256;
 					Write(isWide ? 1 : 0, numBits);
 					Write(phrase[0], isWide ? 16 : 8);
-					CountCode();
+					CountCode(ref enlargeIn, ref numBits);
 				}
 				else
 				{
 					Write(dictionary[phrase], numBits);
 				}
-				CountCode();
+				CountCode(ref enlargeIn, ref numBits);
 			}
 
 			var w = "";
@@ -101,6 +92,18 @@ namespace RpgMakerSaveEdit.Mv
 		}
 
 		/// <summary>
+		/// Codes grow by a bit once a code of the current width has been counted for each value.
+		/// </summary>
+		private static void CountCode(ref int enlargeIn, ref int numBits)
+		{
+			if (--enlargeIn == 0)
+			{
+				enlargeIn = 1 << numBits;
+				numBits++;
+			}
+		}
+
+		/// <summary>
 		/// Returns null when the data is no valid code stream.
 		/// </summary>
 		public static string DecompressFromBase64(string input)
@@ -134,15 +137,6 @@ namespace RpgMakerSaveEdit.Mv
 			var numBits = 3;
 			var enlargeIn = 4;
 
-			void CountCode()
-			{
-				if (--enlargeIn == 0)
-				{
-					enlargeIn = 1 << numBits;
-					numBits++;
-				}
-			}
-
 			string ReadChar(int code) => code == 2 ? null : ((char)Read(code == 0 ? 8 : 16)).ToString();
 
 			var w = ReadChar(Read(2));
@@ -164,7 +158,7 @@ namespace RpgMakerSaveEdit.Mv
 				{
 					dictionary.Add(ReadChar(code));
 					code = dictionary.Count - 1;
-					CountCode();
+					CountCode(ref enlargeIn, ref numBits);
 				}
 
 				string entry;
@@ -183,7 +177,7 @@ namespace RpgMakerSaveEdit.Mv
 
 				result.Append(entry);
 				dictionary.Add(w + entry[0]);
-				CountCode();
+				CountCode(ref enlargeIn, ref numBits);
 				w = entry;
 			}
 
