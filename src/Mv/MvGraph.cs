@@ -34,15 +34,15 @@ namespace RpgMakerSaveEdit.Mv
 			}
 		}
 
-		private Dictionary<string, object> RootObject => (Dictionary<string, object>)this.root;
+		private Dictionary<string, object> GetRootMember(string key) => (Dictionary<string, object>)((Dictionary<string, object>)this.root)[key];
 
 		public IReadOnlyList<IGameValue<int>> GetParty()
 		{
 			var values = new List<IGameValue<int>>();
-			var party = (Dictionary<string, object>)this.RootObject["party"];
+			var party = this.GetRootMember("party");
 			AddValue(values, "Gold", new GameValueGrouping("Party"), "_gold", party);
 
-			var actors = GetArray((Dictionary<string, object>)this.RootObject["actors"], "_data");
+			var actors = GetArray(this.GetRootMember("actors"), "_data");
 			foreach (var actor in actors.OfType<Dictionary<string, object>>())
 			{
 				// As for the Ruby saves, bonus stats are read only for actors that have XP.
@@ -76,14 +76,14 @@ namespace RpgMakerSaveEdit.Mv
 		public GameVariables GetVariables(string[] switchNames, string[] variableNames)
 		{
 			var switchesKey = "_data";
-			var switchesHolder = Unwrap((Dictionary<string, object>)this.RootObject["switches"], ref switchesKey);
+			var switchesHolder = Unwrap(this.GetRootMember("switches"), ref switchesKey);
 			var switchValues = (object[])switchesHolder[switchesKey];
 			var switches = RpgSwitches.Create(ref switchValues, 0, switchNames);
 			// The array may have grown to hold every named switch.
 			switchesHolder[switchesKey] = switchValues;
 
 			var variables = new List<IGameValue<int>>();
-			var variableValues = GetArray((Dictionary<string, object>)this.RootObject["variables"], "_data");
+			var variableValues = GetArray(this.GetRootMember("variables"), "_data");
 			for (var i = 0; i < variableNames.Length; i++)
 			{
 				// Unnamed variables, and those that hold no integer, are left out.
@@ -99,7 +99,7 @@ namespace RpgMakerSaveEdit.Mv
 
 		public IReadOnlyList<IGameValue<int>> GetItems(string[] itemNames, string[] weaponNames, string[] armorNames)
 		{
-			var party = (Dictionary<string, object>)this.RootObject["party"];
+			var party = this.GetRootMember("party");
 			var items = new List<IGameValue<int>>();
 			items.AddRange(this.GetItems(party, "_items", new GameValueGrouping("Items"), itemNames));
 			items.AddRange(this.GetItems(party, "_weapons", new GameValueGrouping("Weapons"), weaponNames));
