@@ -123,6 +123,8 @@ namespace RpgMakerSaveEdit.Tests
 			Assert.Equal(new[] { "1: Steps = 150", "2: Coins = 7" }, GameFolder.Show(variables.Variables));
 			variables.Switches[1].Value = true;
 			variables.Variables[1].Value = 1000;
+			// A second call maps the same values, and Save still patches each of them once.
+			Assert.Equal(new[] { "1: Steps = 150", "2: Coins = 1000" }, GameFolder.Show(saved.GetVariables().Variables));
 			saved.Save();
 
 			var reread = GameFolder.Open(path).GetVariables();

@@ -96,9 +96,13 @@ namespace RpgMakerSaveEdit.Vx
 			var switches = VxMapper.GetSwitches(this.Graph, switchNames);
 			var variables2 = VxMapper.GetVariables(this.Graph, variableNames);
 
-			// Registers the switch array and the variables so that the next Save writes them.
-			this.Proxies.Add(switches.Item1);
-			this.Proxies.AddRange(variables2.Select(v => v.ProxiedValue));
+			// Registers the switch array and the variables so that the next Save writes them. A
+			// repeated call maps the same values, which are registered already.
+			if (!this.Proxies.Contains(switches.Item1))
+			{
+				this.Proxies.Add(switches.Item1);
+				this.Proxies.AddRange(variables2.Select(v => v.ProxiedValue));
+			}
 
 			return new GameVariables(switches.Item2, variables2);
 		}
@@ -140,6 +144,7 @@ namespace RpgMakerSaveEdit.Vx
 			catch (Exception ex)
 			{
 				Log.LogException(ex);
+				errorMessagesOut.Add(ex.Message);
 			}
 
 			return new IGameValue<int>[0];

@@ -9,6 +9,8 @@ namespace RpgMakerSaveEdit.Vx
     {
         private List<IPatchableRbValue> Proxies { get; } = new List<IPatchableRbValue>();
 
+        private GameVariables? Variables { get; set; }
+
         protected VxBaseSavedGame(IFile file, Stream stream,
             IReadOnlyList<RbIntegerProxy> mappings) : base(file, stream)
         {
@@ -54,6 +56,12 @@ namespace RpgMakerSaveEdit.Vx
 
         public override GameVariables GetVariables()
         {
+            // A repeated call gives the values of the first, whose proxies are registered already.
+            if (Variables.HasValue)
+            {
+                return Variables.Value;
+            }
+
             IDirectory gameDir = GetGameDirectory();
             IDirectory dataDir = GetDataDirectory(gameDir);
             object gameData = ReadGameData(GetSystemFile(dataDir));
@@ -62,12 +70,12 @@ namespace RpgMakerSaveEdit.Vx
             object[] saveData = ReadSaveData();
             var switches = VxMapper.GetSwitches(saveData, switchNames);
             IReadOnlyList<RbIntegerProxy> variables = VxMapper.GetVariables(saveData, variableNames);
-            // Each call registers new proxies, so Save patches whatever every earlier call has
-            // added.
+            // Registered once, so Save patches each of them once.
             Proxies.Add(switches.Item1);
             Proxies.AddRange(variables.Select(v => v.ProxiedValue));
 
-            return new GameVariables(switches.Item2, variables);
+            Variables = new GameVariables(switches.Item2, variables);
+            return Variables.Value;
         }
 
         public override IReadOnlyList<IGameValue<int>> GetItems()

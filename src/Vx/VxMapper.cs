@@ -83,7 +83,8 @@ namespace RpgMakerSaveEdit.Vx
 
 		public static Tuple<IReadOnlyList<IGameValue<int>>, ICollection<PatchableItems>> GetItems(object[] graph, string[] itemNames, string[] weaponNames, string[] armorNames)
 		{
-			// First() throws when there is no party. GetItems in RbSavedGame catches and logs it.
+			// First() throws when there is no party. GetItems in RbSavedGame catches it, logs it and
+			// adds its message to the errors.
 			var gameParty = FindAll("Game_Party", graph).First();
 			var items = GetItems(gameParty, new GameValueGrouping("Items"), itemNames, "@items");
 			var weapons = GetItems(gameParty, new GameValueGrouping("Weapons"), weaponNames, "@weapons");
