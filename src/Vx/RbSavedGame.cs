@@ -94,17 +94,17 @@ namespace RpgMakerSaveEdit.Vx
 			var switchNames = VxMapper.GetSwitchNames(data);
 			var variableNames = VxMapper.GetVariableNames(data);
 			var switches = VxMapper.GetSwitches(this.Graph, switchNames);
-			var variables2 = VxMapper.GetVariables(this.Graph, variableNames);
+			var variables = VxMapper.GetVariables(this.Graph, variableNames);
 
 			// Registers the switch array and the variables so that the next Save writes them. A
 			// repeated call maps the same values, which are registered already.
 			if (!this.Proxies.Contains(switches.Item1))
 			{
 				this.Proxies.Add(switches.Item1);
-				this.Proxies.AddRange(variables2.Select(v => v.ProxiedValue));
+				this.Proxies.AddRange(variables.Select(v => v.ProxiedValue));
 			}
 
-			return new GameVariables(switches.Item2, variables2);
+			return new GameVariables(switches.Item2, variables);
 		}
 
 		public override IReadOnlyList<IGameValue<int>> GetItems(IList<string> errorMessagesOut)
@@ -116,13 +116,12 @@ namespace RpgMakerSaveEdit.Vx
 
 				// A missing data file adds a message and gives no names, so the items still load,
 				// just without names.
-				string[] addItem(string path)
+				string[] getNames(string path)
 				{
 					var file = dataDirectory.GetFile(path);
 					if (file != null)
 					{
-						var bytes = ReadGameData(file);
-						return VxMapper.GetItemNames(bytes as object[]);
+						return VxMapper.GetItemNames(ReadGameData(file) as object[]);
 					}
 					else
 					{
@@ -132,9 +131,9 @@ namespace RpgMakerSaveEdit.Vx
 					return new string[0];
 				}
 
-				var itemNames = addItem(ItemsFilePath);
-				var weaponNames = addItem(WeaponsFilePath);
-				var armorNames = addItem(ArmorsFilePath);
+				var itemNames = getNames(ItemsFilePath);
+				var weaponNames = getNames(WeaponsFilePath);
+				var armorNames = getNames(ArmorsFilePath);
 
 				var itemsAndPatches = VxMapper.GetItems(this.Graph, itemNames, weaponNames, armorNames);
 				// Registers the item, weapon and armor hashes so that the next Save writes them.
