@@ -20,10 +20,10 @@ namespace RpgMakerSaveEdit.Vx
 		}
 
 		public static string[] GetSwitchNames(object graph)
-			=> GetVariableNames(graph, "@switches");
+			=> GetSystemNames(graph, "@switches");
 
 		public static string[] GetVariableNames(object graph)
-			=> GetVariableNames(graph, "@variables");
+			=> GetSystemNames(graph, "@variables");
 
 		public static Tuple<RbArray, IReadOnlyList<IGameValue<bool>>> GetSwitches(object[] graph, params string[] switchNames)
 		{
@@ -43,14 +43,14 @@ namespace RpgMakerSaveEdit.Vx
 		{
 			var mappings = new List<RbIntegerProxy>();
 			var gameVariables = FindAll("Game_Variables", graph).FirstOrDefault();
-			if (gameVariables != null && gameVariables.TryGetMember<RbArray>("@data", out var rbValueData))
+			if (gameVariables != null && gameVariables.TryGetMember<RbArray>("@data", out var data))
 			{
 				// Stops at the shorter of the names and the save data. Entries without a name, or
 				// not holding an integer, are left out. Labels carry the index, as in "3: Door".
-				for (int i = 0; i < variableNames.Length && i < rbValueData.Length; i++)
+				for (int i = 0; i < variableNames.Length && i < data.Length; i++)
 				{
 					var variableName = variableNames[i];
-					if (!string.IsNullOrEmpty(variableName) && rbValueData[i] is RbInteger integer)
+					if (!string.IsNullOrEmpty(variableName) && data[i] is RbInteger integer)
 					{
 						mappings.Add(new RbIntegerProxy($"{i}: {variableName}", integer));
 
@@ -127,23 +127,23 @@ namespace RpgMakerSaveEdit.Vx
 		/// Used for both switch and variable names. Returns null when no RPG::System holds the
 		/// array. Empty byte strings stay null, and all others are decoded as UTF-8.
 		/// </summary>
-		private static string[] GetVariableNames(object graph, string key)
+		private static string[] GetSystemNames(object graph, string key)
 		{
 			var system = FindAll("RPG::System", graph).FirstOrDefault();
-			var switches = (system?[key] as RbArray)?.Value;
-			if (switches == null)
+			var rawNames = (system?[key] as RbArray)?.Value;
+			if (rawNames == null)
 				return null;
 
-			var switchNames = new string[switches.Length];
-			for (int i = 0; i < switches.Length; i++)
+			var names = new string[rawNames.Length];
+			for (int i = 0; i < rawNames.Length; i++)
 			{
-				if (switches[i] is byte[] rawObj && rawObj.Length != 0)
+				if (rawNames[i] is byte[] rawName && rawName.Length != 0)
 				{
-					switchNames[i] = Encoding.Utf8.GetString(rawObj);
+					names[i] = Encoding.Utf8.GetString(rawName);
 				}
 			}
 
-			return switchNames;
+			return names;
 		}
 
 		private static void GetParty(object[] graph, List<RbIntegerProxy> mappings)
