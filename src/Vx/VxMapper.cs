@@ -213,7 +213,6 @@ namespace RpgMakerSaveEdit.Vx
 			["@agi_plus"] = "Bonus AGI",
 			["@dex_plus"] = "Bonus DEX",
 			["@str_plus"] = "Bonus STR",
-			["@agi_plus"] = "Bonus AGI",
 			["@int_plus"] = "Bonus INT"
 		};
 
