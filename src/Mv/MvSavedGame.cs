@@ -35,13 +35,13 @@ namespace RpgMakerSaveEdit.Mv
             }
         }
         
-        private static object ReadSaveFile(Stream file)
+        private static object ReadSaveFile(Stream stream)
         {
             // Rewinds in case the stream was already read.
-            file.Position = 0;
+            stream.Position = 0;
             // leaveOpen is true, so disposing the reader leaves the stream to the caller's using
             // block.
-            using (var reader = new StreamReader(file, Encoding.Ascii, false, 4096, true))
+            using (var reader = new StreamReader(stream, Encoding.Ascii, false, 4096, true))
             {
                 var raw = reader.ReadToEnd();
                 
@@ -62,7 +62,7 @@ namespace RpgMakerSaveEdit.Mv
             }
         }
 
-        private static void Write(Stream file, object graph)
+        private static void Write(Stream stream, object graph)
         {
             var serialized = JsonUtil.CreateSerializer().Serialize(graph);
             var compressed = LZString.CompressToBase64(serialized);
@@ -74,10 +74,10 @@ namespace RpgMakerSaveEdit.Mv
                 throw new Exception("Compression generated invalid data.");
             }
 
-            file.Position = 0;
+            stream.Position = 0;
             // Truncating keeps a shorter output from leaving old bytes at the end.
-            file.SetLength(0);
-            using (var writer = new StreamWriter(file, Encoding.Ascii, 4096, true))
+            stream.SetLength(0);
+            using (var writer = new StreamWriter(stream, Encoding.Ascii, 4096, true))
             {
                 writer.Write(compressed);
             }

@@ -30,10 +30,10 @@ namespace RpgMakerSaveEdit.Vx
 			}
 		}
 
-		protected static object[] Read(Stream file)
+		protected static object[] Read(Stream stream)
 		{
-			file.Position = 0;
-			return VxAceMapper.SkipHeader(new RbReader(file).ReadFile());
+			stream.Position = 0;
+			return VxAceMapper.SkipHeader(new RbReader(stream).ReadFile());
 		}
 
 		protected override IDirectory GetDataDirectory(IDirectory gameDirectory)
@@ -45,8 +45,7 @@ namespace RpgMakerSaveEdit.Vx
 				return gameDirectory;
 			}
 
-			var archiveDir = new VxAceArchive(archiveFile);
-			return archiveDir;
+			return new VxAceArchive(archiveFile);
 		}
 	}
 }

@@ -32,10 +32,10 @@ namespace RpgMakerSaveEdit.Vx
 			}
 		}
 
-		protected static object[] Read(Stream file)
+		protected static object[] Read(Stream stream)
 		{
-			file.Position = 0;
-			return new RbReader(file).ReadFile();
+			stream.Position = 0;
+			return new RbReader(stream).ReadFile();
 		}
 
 		protected override IDirectory GetDataDirectory(IDirectory gameDirectory)
@@ -48,8 +48,7 @@ namespace RpgMakerSaveEdit.Vx
 				return gameDirectory;
 			}
 
-			var archiveDir = new VxArchive(archiveFile);
-			return archiveDir;
+			return new VxArchive(archiveFile);
 		}
 	}
 }
