@@ -263,12 +263,12 @@ namespace RpgMakerSaveEdit
 		{
 			var listBox = new ListBox();
 			ScrollViewer.SetCanContentScroll(listBox, false);
-			var items = new FrameworkElementFactory(typeof(CheckBox));
-			items.SetBinding(ContentProperty, new Binding("Name"));
-			items.SetBinding(CheckBox.IsCheckedProperty, new Binding("Value"));
+			var checkBox = new FrameworkElementFactory(typeof(CheckBox));
+			checkBox.SetBinding(ContentProperty, new Binding("Name"));
+			checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding("Value"));
 			listBox.ItemTemplate = new DataTemplate
 			{
-				VisualTree = items
+				VisualTree = checkBox
 			};
 			listBox.ItemsSource = dataView;
 			parent.Children.Add(listBox);
